@@ -336,7 +336,7 @@ namespace LxS_Library
                 byte act = (byte)(state ? 1 : 0);
                 // Activation is sent without waiting for an acknowledgement. The cached state and
                 // the true result therefore only show that the packet was sent.
-                nonBlockableCommand(LxS_Cmd.ACTIVATE_SENSOR, new byte[]{ act, 0x00 });
+                nonBlockableCommand(LxS_Cmd.ETHERNET_ACTIVATION, new byte[]{ act, 0x00 });
                 res = true;
                 _activationState = state;
             }
@@ -485,7 +485,7 @@ namespace LxS_Library
             {
                 ushort[] mask;
                 // Task parameters
-                if (executeCommand(LxS_Cmd.GET_PARAMETER_MASK, new byte[2]))
+                if (executeCommand(LxS_Cmd.GET_SUPPORTED_PARAMETERS, new byte[2]))
                 {
                     // _rets still holds the mask from GET_PARAMETER_MASK and must be copied to
                     // mask before the next command overwrites it.
@@ -510,7 +510,7 @@ namespace LxS_Library
 
 
                 // System parameters
-                if (executeCommand(LxS_Cmd.GET_PARAMETER_MASK, new byte[] { 0x01, 0x00 }))
+                if (executeCommand(LxS_Cmd.GET_SUPPORTED_PARAMETERS, new byte[] { 0x01, 0x00 }))
                 {
                     if (_rets.Length > 0)
                     {
@@ -529,7 +529,7 @@ namespace LxS_Library
                     res.General = null;
 
                 // Calibration parameters
-                if (executeCommand(LxS_Cmd.GET_PARAMETER_MASK, new byte[] { 0x02, 0x00 }))
+                if (executeCommand(LxS_Cmd.GET_SUPPORTED_PARAMETERS, new byte[] { 0x02, 0x00 }))
                 {
                     if (_rets.Length > 0)
                     {
@@ -546,7 +546,7 @@ namespace LxS_Library
                     res.Calibration = null;
 
                 // Menu prameter
-                if (executeCommand(LxS_Cmd.GET_PARAMETER_MASK, new byte[] { 0x03, 0x00 }))
+                if (executeCommand(LxS_Cmd.GET_SUPPORTED_PARAMETERS, new byte[] { 0x03, 0x00 }))
                 {
                     if (_rets.Length > 0)
                     {
@@ -563,7 +563,7 @@ namespace LxS_Library
                     res.Menu = null;
 
                 // Temperature parameters
-                if (executeCommand(LxS_Cmd.GET_PARAMETER_MASK, new byte[] { 0x04, 0x00 }))
+                if (executeCommand(LxS_Cmd.GET_SUPPORTED_PARAMETERS, new byte[] { 0x04, 0x00 }))
                 {
                     if (_rets.Length > 0)
                     {
@@ -599,7 +599,7 @@ namespace LxS_Library
 
                 // Task parameters
                 ushort[] mask = null;
-                if (executeCommand(LxS_Cmd.GET_PARAMETER_MASK, new byte[2]) && _rets.Length > 0)
+                if (executeCommand(LxS_Cmd.GET_SUPPORTED_PARAMETERS, new byte[2]) && _rets.Length > 0)
                 {
                     mask = _rets;
                     resTask = true;
@@ -613,7 +613,7 @@ namespace LxS_Library
                 }
 
                 // System parameters
-                if (executeCommand(LxS_Cmd.GET_PARAMETER_MASK, new byte[] { 0x01, 0x00 }) && _rets.Length > 0)
+                if (executeCommand(LxS_Cmd.GET_SUPPORTED_PARAMETERS, new byte[] { 0x01, 0x00 }) && _rets.Length > 0)
                 {
                     mask = _rets;
                     byte[] userdata = config.General.getParameterField(mask);
@@ -621,7 +621,7 @@ namespace LxS_Library
                 }
 
                 // Temperature parameters
-                if (executeCommand(LxS_Cmd.GET_PARAMETER_MASK, new byte[] { 0x04, 0x00 }) && _rets.Length > 0)
+                if (executeCommand(LxS_Cmd.GET_SUPPORTED_PARAMETERS, new byte[] { 0x04, 0x00 }) && _rets.Length > 0)
                 {
                     mask = _rets;
                     byte[] userdata = config.Temp.getParameterField(mask);
@@ -646,7 +646,7 @@ namespace LxS_Library
             if ((_connected) && ((task >= 0) && (task <= 15)))
             {
                 ushort[] mask;
-                if (executeCommand(LxS_Cmd.GET_PARAMETER_MASK, new byte[2]) && _rets.Length > 0)
+                if (executeCommand(LxS_Cmd.GET_SUPPORTED_PARAMETERS, new byte[2]) && _rets.Length > 0)
                 {
                     mask = _rets;
                     if (executeCommand(LxS_Cmd.GET_PARAMETER_SET, new byte[] { (byte)task, 0x00 }))
@@ -674,7 +674,7 @@ namespace LxS_Library
                 setting._id = task;
                 ushort[] mask;
                 byte[] userdata;
-                if (executeCommand(LxS_Cmd.GET_PARAMETER_MASK, new byte[2]) && _rets.Length > 0)
+                if (executeCommand(LxS_Cmd.GET_SUPPORTED_PARAMETERS, new byte[2]) && _rets.Length > 0)
                 {
                     mask = _rets;
                     userdata = setting.getParameterField(mask);
@@ -948,7 +948,7 @@ namespace LxS_Library
                 // Необходимо подчитать значения всего списка (буфера), 
                 // т.к. в данном параметре нельзя указать ID параметра.
                 // Т.о. нужно найти его в списке и прочитать его значения
-                if (executeCommand(LxS_Cmd.GET_PARAMETER_MASK, new byte[2] { 0x01, 0x00 }) && _rets.Length > 0)
+                if (executeCommand(LxS_Cmd.GET_SUPPORTED_PARAMETERS, new byte[2] { 0x01, 0x00 }) && _rets.Length > 0)
                 {
                     ushort[] userBuff = _rets;
 

@@ -37,7 +37,7 @@ namespace LxS_Recorder
             }
             Console.WriteLine("\n2. Configuration");
 
-            lxs.SetSensorMode(LxS_Mode.LXS_CLOSED);
+            lxs.SetSensorMode(LxS_Mode.COMMAND);
 
             lxs.DataHandler += new LxS_Event(lxs_DataHandler);
             // Reset the counters so the recorded scan numbers and encoder values start from zero.
@@ -48,7 +48,7 @@ namespace LxS_Recorder
             data_list = new List<LxS_EventArgs>();
 
             Console.Write("3. Measuring ");
-            lxs.SetSensorMode(LxS_Mode.LXS_RUN);
+            lxs.SetSensorMode(LxS_Mode.MEASURE);
 
             for (int i = 0; i < 5; i++)
             {
@@ -58,7 +58,7 @@ namespace LxS_Recorder
 
             // Stop the sensor before disconnecting so that no further scans are appended while the
             // list is written out.
-            lxs.SetSensorMode(LxS_Mode.LXS_CLOSED);
+            lxs.SetSensorMode(LxS_Mode.COMMAND);
             Console.WriteLine("\n4. Disconnect from Sensor");
 
             lxs.Disconnect();
@@ -74,13 +74,13 @@ namespace LxS_Recorder
 
             foreach (LxS_EventArgs event_rx in data_list)
             {
-                show_distance_as_signed_int = event_rx.Command.Equals(LxS_Cmd.LXSP_INMEAS);
+                show_distance_as_signed_int = event_rx.Command.Equals(LxS_Cmd.X_COORDINATES);
                 out_str = event_rx.ScanNumber.ToString() + ";";
                 out_str += event_rx.EncoderValue.ToString() + ";";
                 out_str += event_rx.Command.ToString() + ";";
                 foreach (ushort datum in event_rx.Data)
                 {
-                    // Only INMEAS scans are written as signed 16-bit values, so a raw 0xFFFF is
+                    // Only X_COORDINATES scans are written as signed 16-bit values, so a raw 0xFFFF is
                     // written as -1; the other commands keep the unsigned value.
                     out_str += (show_distance_as_signed_int ? ((short)datum).ToString() : datum.ToString()) + ";";
                 }

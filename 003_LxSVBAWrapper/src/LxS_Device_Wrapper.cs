@@ -68,12 +68,12 @@ namespace LxS_VBA_Wrapper
         {
             // Frames are routed by command code; the raw values are matched alongside the named
             // commands.
-            if (e.Command == LxS_Cmd.GP_MA20 || (int)e.Command == 0x5A5A)
+            if (e.Command == LxS_Cmd.ACK_Z_COORDINATES || (int)e.Command == 0x5A5A)
             {
                 this.old_z_data = this.last_z_data;
                 this.last_z_data = e;
             }
-            else if (e.Command == LxS_Cmd.GP_PS18 || (int)e.Command == 0x5858)
+            else if (e.Command == LxS_Cmd.ACK_X_COORDINATES || (int)e.Command == 0x5858)
             {
                 this.last_x_data = e;
             }
@@ -114,7 +114,7 @@ namespace LxS_VBA_Wrapper
 
         public void setSensorMode(bool mode)
         {
-            this.lxs.SetSensorMode(mode ? LxS_Mode.RefVecMode : LxS_Mode.InspectionTaskMode);
+            this.lxs.SetSensorMode(mode ? LxS_Mode.COMMAND : LxS_Mode.MEASURE);
         }
 
         public int getInspectionTask()
