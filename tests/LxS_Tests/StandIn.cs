@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using LxS_Library;
+using LxS_Stubs;
+using Xunit;
+
+namespace LxS_Tests
+{
+    /// <summary>
+    /// Joins an LxS_Device to a sensor stand-in as a user's program does, on ports of its own.
+    /// </summary>
+    internal static class StandIn
+    {
+        // Each LxS_Device listens on a pool thread of its own for as long as it lives, so tests that
+        // run side by side need more pool threads at once than the pool starts with.
+        static StandIn()
+        {
+            ThreadPool.SetMinThreads(32, 32);
+        }
+
+        internal static int FreePort()
+        {
+            using (UdpClient udp = new UdpClient(0))
+                return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+        }
+
+        internal static LxS_Device Open(LxS_Sensor sensor)
+        {
+            LxS_Device device = new LxS_Device(FreePort());
+            device.DeviceIP = new IPEndPoint(IPAddress.Loopback, sensor.Port);
+            device.TimeOut = 1000;
+            Assert.True(device.Connect());
+            return device;
+        }
+    }
+
+    /// <summary>
+    /// The DataHandler events of a device from the moment it is made.
+    /// </summary>
+    internal sealed class Events
+    {
+        private readonly BlockingCollection<LxS_EventArgs> _seen = new BlockingCollection<LxS_EventArgs>();
+
+        internal Events(LxS device)
+        {
+            device.DataHandler += (sender, e) => _seen.Add(e);
+        }
+
+        /// <summary>
+        /// The next event with that command, or null when none comes within two seconds.
+        /// </summary>
+        internal LxS_EventArgs Next(LxS_Cmd cmd)
+        {
+            LxS_EventArgs e;
+            while (_seen.TryTake(out e, 2000))
+                if (e.Command == cmd)
+                    return e;
+            return null;
+        }
+    }
+}
