@@ -31,6 +31,7 @@ namespace LxS_Stubs
         public LxS_Sensor(int port, LxS_Type type)
         {
             _type = type;
+            InitParameters();
             _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
             new Thread(Receive) { IsBackground = true }.Start();
             _stream = new Timer(Stream, null, 100, 100);
@@ -144,6 +145,37 @@ namespace LxS_Stubs
                         ok = d[1] == 8;
                         if (ok)
                             reply = Array.ConvertAll(((int)_type).ToString("D8").ToCharArray(), c => (ushort)c);
+                        break;
+                    case LxS_Cmd.GET_SUPPORTED_PARAMETERS:
+                        ok = d[0] < STRUCTURES.Length;
+                        if (ok)
+                            reply = STRUCTURES[d[0]];
+                        break;
+                    case LxS_Cmd.GET_PARAMETER_SET:
+                        ok = d[0] < _sets.Length;
+                        if (ok)
+                            reply = _sets[d[0]];
+                        break;
+                    case LxS_Cmd.SET_PARAMETER_SET:
+                        ok = SetParameterSet(d);
+                        break;
+                    case LxS_Cmd.SET_SINGLE_INSPECTION_TASK_PARAMETER:
+                        ok = SetParameter(_task, d);
+                        break;
+                    case LxS_Cmd.GET_SINGLE_INSPECTION_TASK_PARAMETER:
+                        reply = GetParameter(_task, d[0], true);
+                        ok = reply != null;
+                        break;
+                    case LxS_Cmd.SET_USER_PARAMETER:
+                        ok = SetParameter(0x10, d);
+                        break;
+                    case LxS_Cmd.GET_USER_PARAMETER:
+                        reply = GetParameter(0x10, d[0], false);
+                        ok = reply != null;
+                        break;
+                    case LxS_Cmd.GET_ERROR_TEXT:
+                        reply = ErrorText(d[0]);
+                        ok = reply != null;
                         break;
                     default:
                         ok = false;

@@ -1,28 +1,11 @@
 using System;
-using System.Linq;
-using System.Net;
 using LxS_Library;
-using LxS_Stubs;
 using Xunit;
 
 namespace LxS_Tests
 {
-    public class DeviceTests : IDisposable
+    public class DeviceTests : StandInTest
     {
-        private readonly LxS_Sensor sensor = new LxS_Sensor(0, LxS_Type.LPS_36);
-        private readonly LxS_Device device;
-
-        public DeviceTests()
-        {
-            device = StandIn.Open(sensor);
-        }
-
-        public void Dispose()
-        {
-            device.Dispose();
-            sensor.Dispose();
-        }
-
         [Fact]
         public void ConnectAndDisconnect()
         {

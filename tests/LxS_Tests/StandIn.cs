@@ -38,6 +38,26 @@ namespace LxS_Tests
     }
 
     /// <summary>
+    /// A test against an LPS 36 stand-in of its own, with a device connected to it.
+    /// </summary>
+    public abstract class StandInTest : IDisposable
+    {
+        protected readonly LxS_Sensor sensor = new LxS_Sensor(0, LxS_Type.LPS_36);
+        protected readonly LxS_Device device;
+
+        protected StandInTest()
+        {
+            device = StandIn.Open(sensor);
+        }
+
+        public void Dispose()
+        {
+            device.Dispose();
+            sensor.Dispose();
+        }
+    }
+
+    /// <summary>
     /// The DataHandler events of a device from the moment it is made.
     /// </summary>
     internal sealed class Events
