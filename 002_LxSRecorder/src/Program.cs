@@ -25,7 +25,7 @@ namespace LxS_Recorder
             Console.Write("LxS_Recorder" + "\n1. Connecting to Sensor ");
 
             LxS lxs = new LxS_Device(0x1602);
-            lxs.DeviceIP = new IPEndPoint(IPAddress.Parse("192.168.60.3"), 9008);
+            lxs.DeviceIP = new IPEndPoint(IPAddress.Parse(args.Length > 0 ? args[0] : "192.168.60.3"), 9008);
             lxs.TimeOut = 100;
             // Retries forever every 100 ms until the sensor answers; a failed attempt is
             // disconnected before the next one.
@@ -65,7 +65,7 @@ namespace LxS_Recorder
 
             ((IDisposable)lxs).Dispose();
 
-            Console.WriteLine("5. Write Datas to File: out.cvs");
+            Console.WriteLine("5. Write Datas to File: out.csv");
 
             StreamWriter sw = new StreamWriter(File.Create("out.csv"));
             sw.WriteLine("ScnNr;EncVal;Cmd;DATAs;");
