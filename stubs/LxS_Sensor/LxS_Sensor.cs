@@ -13,7 +13,6 @@ namespace LxS_Stubs
         private const int POINTS = 40;
         private readonly object _lock = new object();
         private readonly UdpClient _udp;
-        private readonly Timer _stream;
         private readonly LxS_Type _type;
         private bool _disposed;
 
@@ -34,7 +33,7 @@ namespace LxS_Stubs
             InitParameters();
             _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
             new Thread(Receive) { IsBackground = true }.Start();
-            _stream = new Timer(Stream, null, 100, 100);
+            new Thread(Stream) { IsBackground = true }.Start();
         }
 
         public int Port
@@ -45,7 +44,6 @@ namespace LxS_Stubs
         public void Dispose()
         {
             _disposed = true;
-            _stream.Dispose();
             _udp.Close();
         }
 
@@ -197,12 +195,16 @@ namespace LxS_Stubs
         /// <summary>
         /// Every 100 ms while a client is connected in MEASURE mode, a scan is sent to it.
         /// </summary>
-        private void Stream(object state)
+        private void Stream()
         {
-            lock (_lock)
+            while (!_disposed)
             {
-                if (_client != null && _mode == LxS_Mode.MEASURE && !_disposed)
-                    SendScan(_client);
+                Thread.Sleep(100);
+                lock (_lock)
+                {
+                    if (_client != null && _mode == LxS_Mode.MEASURE && !_disposed)
+                        SendScan(_client);
+                }
             }
         }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Net;
-using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using LxS_Library;
 using LxS_Stubs;
@@ -10,26 +10,21 @@ using Xunit;
 namespace LxS_Tests
 {
     /// <summary>
-    /// Joins an LxS_Device to a sensor stand-in as a user's program does, on ports of its own.
+    /// Joins an LxS_Device to a sensor stand-in as a user's program does, on a free PC port.
     /// </summary>
     internal static class StandIn
     {
         // Each LxS_Device listens on a pool thread of its own for as long as it lives, so tests that
         // run side by side need more pool threads at once than the pool starts with.
-        static StandIn()
+        [ModuleInitializer]
+        internal static void MorePoolThreads()
         {
             ThreadPool.SetMinThreads(32, 32);
         }
 
-        internal static int FreePort()
-        {
-            using (UdpClient udp = new UdpClient(0))
-                return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-        }
-
         internal static LxS_Device Open(LxS_Sensor sensor)
         {
-            LxS_Device device = new LxS_Device(FreePort());
+            LxS_Device device = new LxS_Device(0);
             device.DeviceIP = new IPEndPoint(IPAddress.Loopback, sensor.Port);
             device.TimeOut = 1000;
             Assert.True(device.Connect());
