@@ -487,7 +487,7 @@ namespace LxS_Library
                 // Task parameters
                 if (executeCommand(LxS_Cmd.GET_SUPPORTED_PARAMETERS, new byte[2]))
                 {
-                    // _rets still holds the mask from GET_PARAMETER_MASK and must be copied to
+                    // _rets still holds the mask from GET_SUPPORTED_PARAMETERS and must be copied to
                     // mask before the next command overwrites it.
                     if (_rets.Length > 0)
                     {
@@ -944,7 +944,7 @@ namespace LxS_Library
             LxS_Parameter res = null;
             if (_connected)
             {
-                // GET_PARAMETER_MASK, index 1
+                // GET_SUPPORTED_PARAMETERS, index 1
                 // Необходимо подчитать значения всего списка (буфера), 
                 // т.к. в данном параметре нельзя указать ID параметра.
                 // Т.о. нужно найти его в списке и прочитать его значения

@@ -14,7 +14,7 @@ namespace LxS_Stubs
         private readonly object _lock = new object();
         private readonly UdpClient _udp;
         private readonly LxS_Type _type;
-        private bool _disposed;
+        private volatile bool _disposed;
 
         // State that requests change and telegrams report
         private IPEndPoint _client;
