@@ -18,7 +18,12 @@ namespace LxS_Library_Example
             using (LxS_Device lxs = new LxS_Device(0))
             {
                 lxs.DeviceIP = new IPEndPoint(IPAddress.Parse(ip), port);
-                Console.WriteLine("Connect: " + lxs.Connect());
+                if (!lxs.Connect())
+                {
+                    Console.WriteLine("No sensor answers at " + ip + ":" + port);
+                    return;
+                }
+                Console.WriteLine("Connect: True");
 
                 LxS_Configuration config = lxs.GetDeviceConfiguration();
                 Console.WriteLine("GetDeviceConfiguration: " + config.Device);

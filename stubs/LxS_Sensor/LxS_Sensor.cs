@@ -1,5 +1,5 @@
-// Stand-in for the LxS sensor, which these machines lack: it answers the sensor's UDP protocol
-// (../shared/PROTOCOL.md) on 127.0.0.1 with a computed profile, so LxS_Device has a peer to talk to.
+// Stand-in for the LxS sensor, which these machines lack: it answers the sensor's UDP protocol, as
+// 001_LxSLibrary/src/LxSDevice.cs sends and reads it, on 127.0.0.1 with a computed profile, so LxS_Device has a peer to talk to.
 using System;
 using System.Net;
 using System.Net.Sockets;
