@@ -8,8 +8,6 @@ namespace LxS_Tests
 {
     public class ConfigurationTests : StandInTest
     {
-        private readonly string file = Path.GetTempFileName();
-
         /// <summary>
         /// The configuration as its XML file holds it, without the line that carries the time.
         /// </summary>
@@ -38,6 +36,7 @@ namespace LxS_Tests
         [Fact]
         public void SavedConfigurationIsRestored()
         {
+            string file = Path.GetTempFileName();
             LxS_Configuration saved = device.GetDeviceConfiguration();
             saved.WriteConfigurationToXml(file);
             string savedXml = Xml(saved);
@@ -62,6 +61,7 @@ namespace LxS_Tests
         [Fact]
         public void ConfigurationOfAnotherSensorIsRefused()
         {
+            string file = Path.GetTempFileName();
             LxS_Configuration config = device.GetDeviceConfiguration();
             config.WriteConfigurationToXml(file);
             File.WriteAllText(file, File.ReadAllText(file).Replace("sensorType=\"LPS\"", "sensorType=\"LES\""));
