@@ -203,7 +203,7 @@ namespace LxS_Library
         {
             IPEndPoint remEP = new IPEndPoint(IPAddress.Any, 0);
             byte[] data; // temporary storage
-            while (!_bgw.CancellationPending)
+            while (!((BackgroundWorker)sender).CancellationPending)
             {
                 try
                 {
@@ -900,7 +900,7 @@ namespace LxS_Library
             if (_connected)
             {
                 // Create a data array
-                byte[] userdata = new byte[6];
+                byte[] userdata = new byte[4 + param_value.Length * 2];
                 userdata[0] = (byte)(permanent ? 1 : 0);
                 userdata[1] = 0x00;
                 userdata[2] = (byte)(param_id & 0xFF);
@@ -998,14 +998,13 @@ namespace LxS_Library
 
             if (executeCommand(LxS_Cmd.GET_ERROR_TEXT, userdata) && (_rets != null))
             {
-                // Each returned word becomes one character. The terminating 0 is appended before
-                // the loop stops, so the string ends with a '\0'.
+                // Each returned word becomes one character, up to the terminating 0.
                 res = "";
                 foreach (ushort c in _rets)
                 {
-                    res += (char)c;
                     if (c == 0)
                         break;
+                    res += (char)c;
                 }
             }
 
@@ -1067,16 +1066,17 @@ namespace LxS_Library
         /// <returns>Очень часто нет смысла в статус NACK, однако есть исключения. </returns>
         private bool executeCommand(LxS_Cmd cmd, byte[] userData, ushort allowedNACK_StateBit)
         {
-            // With a timeout of 0 this loop never ends, because startwork stays true.
+            // With a timeout of 0 the loop waits for the answer without a limit.
             bool startwork = _timeout == 0 ? true : false;
             int remaintime = 0;
             _ack = false;
             _resp = cmd;
+            _u16Resp = (ushort)cmd;
             byte[] pkt = constructPacket(cmd, userData);
             _serv.Send(pkt, pkt.Length);
             // The loop polls once per millisecond, so _timeout counts roughly in milliseconds.
             // _ack is set from the background receive thread in parsePacket.
-            while ((!_ack && remaintime++ < _timeout) || startwork)
+            while (!_ack && (remaintime++ < _timeout || startwork))
             {
                 Thread.Sleep(1);
             }
@@ -1086,7 +1086,7 @@ namespace LxS_Library
                 // This succeeds on an explicit ACK_SUCCESS or on a reply whose command number is
                 // cmd+1. Some commands answer with the following command code instead of a generic
                 // acknowledgement.
-                return (remaintime < _timeout) && ((_resp == LxS_Cmd.ACK_SUCCESS) || 
+                return (startwork || remaintime < _timeout) && ((_resp == LxS_Cmd.ACK_SUCCESS) || 
                     (((int)cmd + 1) == (int)_resp));
             }
             else
@@ -1094,7 +1094,7 @@ namespace LxS_Library
                 // When a state bit is given, a NACK is also accepted, but only if every bit of the
                 // mask is set in the latest status word. Connect passes 1, ENTER_COMMAND_MODE
                 // passes 64 and EXIT_COMMAND_MODE passes 16.
-                return (remaintime < _timeout) && ((_resp == LxS_Cmd.ACK_SUCCESS) ||
+                return (startwork || remaintime < _timeout) && ((_resp == LxS_Cmd.ACK_SUCCESS) ||
                     ((_resp == LxS_Cmd.ACK_FAILURE) && ((_status & allowedNACK_StateBit) == allowedNACK_StateBit)));
             }
         }
@@ -1116,10 +1116,10 @@ namespace LxS_Library
         private void nonBlockableCommand(LxS_Cmd cmd, byte[] userData)
         {
             byte[] pkt = constructPacket(cmd, userData);
-            _serv.Send(pkt, pkt.Length);
-            // Resetting the telegram counter after sending lets the caller count the telegrams
+            // Resetting the telegram counter before sending lets the caller count the telegrams
             // that arrive in response to this send.
             _oneTlgSync = 0;
+            _serv.Send(pkt, pkt.Length);
         }
 
         /// <summary>
@@ -1306,9 +1306,7 @@ namespace LxS_Library
                 else
                     if (lxs._trsnum == 0x1101) // request 
                     {
-                        // This compares against _u16Resp, which nothing in this class ever
-                        // assigns. It therefore stays 0, and this branch acknowledges only if that
-                        // holds.
+                        // _u16Resp holds the command that executeCommand awaits.
                         if (_u16Resp == lxs._trsnum) // and response
                         {
                             _ack = true;

@@ -66,7 +66,7 @@ namespace LxS_Library
 			List<ushort> data = new List<ushort>();
 
 			string type = "Unknown";
-			XmlTextReader reader = new XmlTextReader(file);
+			using XmlTextReader reader = new XmlTextReader(file);
 			// With no resolver, external entities and DTDs named in the file are not fetched.
 			reader.XmlResolver = null;
 			while (reader.Read())
@@ -93,9 +93,10 @@ namespace LxS_Library
 
 									// Only the first three letters are compared, so any model of
 									// the same family passes. For example, sensorType "LPS"
-									// matches LPS_36_EN, whose enum name starts "LPS".
+									// matches LPS_36_EN, whose enum name starts "LPS". The name
+									// that the writer gives the device, such as "LxS", passes too.
 									String deviceType = ((LxS_Type)Device).ToString().Trim();
-									if (sensorType.Substring(0, 3) != deviceType.Substring(0, 3))
+									if (sensorType.Substring(0, 3) != deviceType.Substring(0, 3) && sensorType != ConvertDeviceTypeToSensorTypeName(Device))
 										throw (new Exception("Current Device (" + deviceType + ") not support this XML-File (" + sensorType.Trim() + ")"));
 								}
 								break;
@@ -143,9 +144,9 @@ namespace LxS_Library
 								if (param != null)
 								{
 									write = true;
-									// This reads to the end of the value element and moves the
-									// reader past it.
-									String val = reader.ReadElementContentAsString();
+									// This reads the value's text and leaves the reader on its
+									// end tag, so the loop's next Read reaches the next value.
+									String val = reader.ReadString();
 									ushort cval = 0;
 									uint tmp = 0;
 									uint ui = 0;

@@ -264,8 +264,8 @@ namespace LxS_Library
             bool even = true;
             UInt32 ui32 = 0;
             Int32 i32 = 0;
-            // dat is null when count is zero, and the loop then throws.
-            foreach (ushort d in dat)
+            // dat is null when count is zero, and the parameter then has no value elements.
+            foreach (ushort d in dat ?? new ushort[0])
             {
                 string tmp = "";
                 switch (_datatype)
@@ -309,10 +309,11 @@ namespace LxS_Library
                         even = !even;
                         break;
                     case LxS_Datatype.CHAR:
-                        // Control characters below 0x20 give an empty value element.
+                        // Control characters below 0x20 give an empty value element; &, < and >
+                        // are escaped.
                         if (d > 0x1F)
                         {
-                            tmp = ((char)d).ToString();
+                            tmp = System.Security.SecurityElement.Escape(((char)d).ToString());
                         }
                         break;
                     default:

@@ -50,8 +50,8 @@ namespace LxS_Library
         {
             this._id = id;
             this._stype = struct_type;
-            // With an empty structure _set stays null, and the lookup methods and getXml then
-            // throw.
+            // With an empty structure _set stays null, which the lookup methods and getXml treat
+            // as an empty set.
             if (structure.Length > 0)
             {
                 _set = new System.Collections.Generic.Dictionary<ushort, LxS_Parameter>();
@@ -111,7 +111,7 @@ namespace LxS_Library
         public LxS_Parameter GetParameterByName(LxS_ParamName name)
         {
             ushort id = (ushort)name;
-            if (_set.ContainsKey(id))
+            if (_set != null && _set.ContainsKey(id))
             {
                 return _set[id];
             }
@@ -123,7 +123,7 @@ namespace LxS_Library
 
         public LxS_Parameter GetParameterByID(ushort id)
         {
-            if (_set.ContainsKey(id))
+            if (_set != null && _set.ContainsKey(id))
             {
                 return _set[id];
             }
@@ -193,10 +193,11 @@ namespace LxS_Library
         {
             string str = "\t<ParameterSet id=\"" + _id.ToString() + "\" structType=\"" + _stype.ToString() + "\">\n";
             // Order follows the dictionary, not the structure.
-            foreach (ushort key in _set.Keys)
-            {
-                str += _set[key].getXml();
-            }
+            if (_set != null)
+                foreach (ushort key in _set.Keys)
+                {
+                    str += _set[key].getXml();
+                }
             str = str + "\t</ParameterSet>";
             return (str);
         }

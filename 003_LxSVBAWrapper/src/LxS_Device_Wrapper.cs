@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using LxS_Library;
 using System.Net;
+using System.Runtime.CompilerServices;
 
 namespace LxS_VBA_Wrapper
 {
@@ -64,6 +65,7 @@ namespace LxS_VBA_Wrapper
             return ret;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void lxs_DataHandler(object sender, LxS_EventArgs e)
         {
             // Frames are routed by command code; the raw values are matched alongside the named
@@ -132,6 +134,8 @@ namespace LxS_VBA_Wrapper
             return this.lxs.Version;
         }
 
+        // Synchronized with the data handler, so the frames are not replaced while they are paired.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public string getData()
         {
             string ret = "NULL";

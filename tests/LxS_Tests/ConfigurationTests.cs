@@ -38,6 +38,8 @@ namespace LxS_Tests
         {
             string file = Path.GetTempFileName();
             LxS_Configuration saved = device.GetDeviceConfiguration();
+            // A name with characters that XML escapes
+            saved.Tasks[0].GetParameterByID(3001).SetField(new ushort[] { 'A', '&', '<', '>', 'B', 0, 0, 0 });
             saved.WriteConfigurationToXml(file);
             string savedXml = Xml(saved);
 
@@ -52,10 +54,16 @@ namespace LxS_Tests
             Assert.NotEqual(savedXml, Xml(restored));
 
             restored.ReadConfigurationFromXml(file);
-            File.Delete(file);
             Assert.Equal(savedXml, Xml(restored));
             Assert.True(device.SetDeviceConfiguration(restored));
             Assert.Equal(savedXml, Xml(device.GetDeviceConfiguration()));
+
+            // Values written without whitespace between them
+            File.WriteAllText(file, File.ReadAllText(file).Replace("</value>\n\t\t\t<value>", "</value><value>"));
+            restored.Tasks[0].GetParameterByID(3001).SetField(new ushort[8]);
+            restored.ReadConfigurationFromXml(file);
+            File.Delete(file);
+            Assert.Equal(savedXml, Xml(restored));
         }
 
         [Fact]
@@ -66,6 +74,12 @@ namespace LxS_Tests
             config.WriteConfigurationToXml(file);
             File.WriteAllText(file, File.ReadAllText(file).Replace("sensorType=\"LPS\"", "sensorType=\"LES\""));
             Assert.Throws<Exception>(() => config.ReadConfigurationFromXml(file));
+            new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+
+            // A configuration of no known type reads its own file back
+            config.Device = LxS_Type.GENERAL;
+            config.WriteConfigurationToXml(file);
+            config.ReadConfigurationFromXml(file);
             File.Delete(file);
             config.Device = LxS_Type.LES_36_VC;
             Assert.False(device.SetDeviceConfiguration(config));
@@ -93,12 +107,14 @@ namespace LxS_Tests
             Assert.Null(device.GetSingleTaskParameter(9999));
             Assert.True(device.SetSingleUserParameter(1000, new ushort[] { 777 }, false));
             Assert.Equal(new ushort[] { 777 }, device.GetSingleUserParameter(1000).GetField());
+            Assert.True(device.SetSingleUserParameter(1004, new ushort[] { 1, 2 }, false));
+            Assert.Equal(new ushort[] { 1, 2 }, device.GetSingleUserParameter(1004).GetField());
         }
 
         [Fact]
         public void ErrorText()
         {
-            Assert.Equal("Temperature out of range", device.GetErrorText(2).TrimEnd('\0'));
+            Assert.Equal("Temperature out of range", device.GetErrorText(2));
             Assert.Null(device.GetErrorText(99));
         }
     }

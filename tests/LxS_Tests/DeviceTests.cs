@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Threading;
 using LxS_Library;
 using Xunit;
 
@@ -10,8 +13,30 @@ namespace LxS_Tests
         public void ConnectAndDisconnect()
         {
             Assert.True(device.IsConnected);
+
+            // A new endpoint, set while the listener is in a handler, leaves one listener
+            ManualResetEventSlim inHandler = new ManualResetEventSlim(), endpointSet = new ManualResetEventSlim();
+            LxS_Event hold = (sender, e) => { inHandler.Set(); endpointSet.Wait(); };
+            device.DataHandler += hold;
+            Assert.True(inHandler.Wait(2000));
+            device.DataHandler -= hold;
+            device.DeviceIP = new IPEndPoint(IPAddress.Loopback, sensor.Port);
+            endpointSet.Set();
+
             Assert.True(device.Disconnect());
             Assert.False(device.IsConnected);
+            // A TimeOut of 0 waits for the answer
+            device.TimeOut = 0;
+            bool connected = false;
+            Thread connect = new Thread(() => connected = device.Connect()) { IsBackground = true };
+            connect.Start();
+            Assert.True(connect.Join(5000) && connected);
+            ConcurrentDictionary<int, bool> listeners = new ConcurrentDictionary<int, bool>();
+            device.DataHandler += (sender, e) => listeners[Environment.CurrentManagedThreadId] = true;
+            Thread.Sleep(1500);
+            Assert.Single(listeners);
+            // The new listener started in the test's body, so it ends in it: xunit waits for it.
+            device.Dispose();
         }
 
         [Fact]
