@@ -107,7 +107,7 @@ namespace LxS_Library
 		/// </summary>
 		public LRS_Adapter(LxS_EventArgs datafield)
 		{
-			bool err = false;
+			bool ok = false;
 			_data = null;
 			if ((datafield != null) &&
 				(datafield.Command == LxS_Cmd.DATA_FIELD) &&
@@ -116,9 +116,9 @@ namespace LxS_Library
 			{
 				_data = datafield;
 				// Set when all checks pass.
-				err = true;
+				ok = true;
 			}
-			if (!err)
+			if (!ok)
 				throw new Exception("LRS Adapter: Bad DataField");
 		}
 	}

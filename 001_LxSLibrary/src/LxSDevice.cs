@@ -25,13 +25,13 @@ namespace LxS_Library
         private ushort _status = 8192;
         #endregion
         #region Public handler
-        private LxS_Event b;
+        private LxS_Event _dataHandler;
         public event LxS_Event DataHandler
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { b += value; }
+            add { _dataHandler += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { b -= value; }
+            remove { _dataHandler -= value; }
         }
         #endregion
         #region Public properties
@@ -1266,8 +1266,8 @@ namespace LxS_Library
             // Error
             if (_mode == LxS_Mode.ERROR)
             {
-                if (b != null)
-                    b.Invoke(this, new LxS_EventArgs("Sensor Error"));
+                if (_dataHandler != null)
+                    _dataHandler.Invoke(this, new LxS_EventArgs("Sensor Error"));
             }
             else
             {
@@ -1299,8 +1299,8 @@ namespace LxS_Library
                         if (_raw_cmd) { _raw_data = lxs; _raw_cmd = false; }
                     }
 
-                    if (b != null)
-                        b.Invoke(this, new LxS_EventArgs(lxs));
+                    if (_dataHandler != null)
+                        _dataHandler.Invoke(this, new LxS_EventArgs(lxs));
                 }
                 // exec
                 else

@@ -32,7 +32,7 @@ namespace LxS_Library
 		public LxS_ParameterSet Menu;
 
 		/// <summary>
-		/// Paramter-Set temporary settings
+		/// Paramter-Set temperature settings
 		/// </summary>
 		public LxS_ParameterSet Temp;
 
