@@ -289,14 +289,14 @@ namespace LxS_Library
         {
             if (high)
             {
-                // Connecting at high resolution uses a raw command code with a data word of 1.
+                // Connecting at high resolution sends CONNECT_TO_SENSOR with a data word of 1.
                 // Afterwards _connectedHi makes EthernetTrigger request combined ZX coordinates
                 // instead of separate Z and X.
-                _connected = executeCommand((LxS_Cmd)0x434E, new byte[] { 0x01, 0x00 }, (ushort)1);
+                _connected = executeCommand(LxS_Cmd.CONNECT_TO_SENSOR, new byte[] { 0x01, 0x00 }, 1);
                 _connectedHi = _connected;
             }
             else
-                _connected = executeCommand(LxS_Cmd.CONNECT_TO_SENSOR, new byte[] { }, (ushort)1);
+                _connected = executeCommand(LxS_Cmd.CONNECT_TO_SENSOR, new byte[] { }, 1);
 
             return _connected;
         }
@@ -376,10 +376,10 @@ namespace LxS_Library
             if (_connected)
             {
                 if (mode == LxS_Mode.COMMAND)
-                    res = executeCommand(LxS_Cmd.ENTER_COMMAND_MODE, new byte[] { }, (ushort)64);
+                    res = executeCommand(LxS_Cmd.ENTER_COMMAND_MODE, new byte[] { }, (ushort)LxS_Mode.COMMAND);
 
                 if (mode == LxS_Mode.MEASURE)
-                    res = executeCommand(LxS_Cmd.EXIT_COMMAND_MODE, new byte[] { }, (ushort)16);
+                    res = executeCommand(LxS_Cmd.EXIT_COMMAND_MODE, new byte[] { }, (ushort)LxS_Mode.MEASURE);
             }
             return res;
         }
@@ -1277,15 +1277,15 @@ namespace LxS_Library
 
                 // Event
                 if ((lxs._trsnum == 0x0000) ||
-                    (lxs._trsnum == 0x0011) ||
-                    (lxs._trsnum == 0x0013) ||
-                    (lxs._trsnum == 0x0055) ||
-                    (lxs._trsnum == 0x005F))
+                    (lxs._trsnum == (ushort)LxS_Cmd.GET_X_COORDINATES) ||
+                    (lxs._trsnum == (ushort)LxS_Cmd.GET_Z_COORDINATES) ||
+                    (lxs._trsnum == (ushort)LxS_Cmd.GET_STATUS_TELEGRAM) ||
+                    (lxs._trsnum == (ushort)LxS_Cmd.GET_ZX_COORDINATES))
                 {
                     // Scan, Status, Trigger
-                    if ((lxs._cmdnum == 0x0012) ||
-                        (lxs._cmdnum == 0x0014) ||
-                        (lxs._cmdnum == 0x5354) ||
+                    if ((lxs._cmdnum == (ushort)LxS_Cmd.ACK_X_COORDINATES) ||
+                        (lxs._cmdnum == (ushort)LxS_Cmd.ACK_Z_COORDINATES) ||
+                        (lxs._cmdnum == (ushort)LxS_Cmd.DATA_FIELD) ||
                         (lxs._cmdnum == 0x0060))
                     {
                         // A transaction number of 0 is a plain stream telegram and must not

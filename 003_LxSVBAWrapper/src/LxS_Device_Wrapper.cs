@@ -68,18 +68,17 @@ namespace LxS_VBA_Wrapper
         [MethodImpl(MethodImplOptions.Synchronized)]
         private void lxs_DataHandler(object sender, LxS_EventArgs e)
         {
-            // Frames are routed by command code; the raw values are matched alongside the named
-            // commands.
-            if (e.Command == LxS_Cmd.ACK_Z_COORDINATES || (int)e.Command == 0x5A5A)
+            // Frames are routed by command code.
+            if (e.Command == LxS_Cmd.ACK_Z_COORDINATES || e.Command == LxS_Cmd.Z_COORDINATES)
             {
                 this.old_z_data = this.last_z_data;
                 this.last_z_data = e;
             }
-            else if (e.Command == LxS_Cmd.ACK_X_COORDINATES || (int)e.Command == 0x5858)
+            else if (e.Command == LxS_Cmd.ACK_X_COORDINATES || e.Command == LxS_Cmd.X_COORDINATES)
             {
                 this.last_x_data = e;
             }
-            else if ((int)e.Command == 0x5354)
+            else if (e.Command == LxS_Cmd.DATA_FIELD)
             {
                 this.last_field_data = e;
             }
