@@ -30,11 +30,11 @@ namespace LxS_Library
             flag <<= number;
             // Bit number in word 1 is this window's analysis result; words 10 to 13 hold the logic
             // edge, logic depth, detection and state results.
-            ResultAnalysis      = ((ushort)(datafield[1] & flag)) == flag;
-            ResultLogicEdge     = ((ushort)(datafield[10] & flag)) == flag;
-            ResultLogicDepth    = ((ushort)(datafield[11] & flag)) == flag;
-            ResultDetection     = ((ushort)(datafield[12] & flag)) == flag;
-            ResultState         = ((ushort)(datafield[13] & flag)) == flag;
+            ResultAnalysis      = (datafield[1] & flag) == flag;
+            ResultLogicEdge     = (datafield[10] & flag) == flag;
+            ResultLogicDepth    = (datafield[11] & flag) == flag;
+            ResultDetection     = (datafield[12] & flag) == flag;
+            ResultState         = (datafield[13] & flag) == flag;
 
             CurrentHits       = (ushort)(datafield[2 + number]  & 0x01FF);
             SequentHitsLeft   = datafield[14 + (8 * number)];

@@ -36,7 +36,7 @@ namespace LxS_Library
 		public ushort InspectionTask
 		{
 			// The low 4 bits give 0-15, the same range as the 16 task slots.
-			get { return (ushort)(_data.Data[0] & (ushort)0x000F); }
+			get { return (ushort)(_data.Data[0] & 0x000F); }
 		}
 
 		/// <summary>
@@ -44,7 +44,7 @@ namespace LxS_Library
 		/// </summary>
 		public ushort Results
 		{
-			get { return (ushort)_data.Data[1]; }
+			get { return _data.Data[1]; }
 		}
 
 		/// <summary>
@@ -56,7 +56,7 @@ namespace LxS_Library
 			// every read.
 			get { ushort[] hits = new ushort[16];
 					for (int i = 0; i < 16; i++)
-						hits[i] = (ushort)(_data.Data[i + 2] & (ushort)0x1FF);
+						hits[i] = (ushort)(_data.Data[i + 2] & 0x1FF);
 					return hits;
 				}
 		}
@@ -66,7 +66,7 @@ namespace LxS_Library
 		/// </summary>
 		public ushort LogicalAnalysis
 		{
-			get { return (ushort)_data.Data[18]; }
+			get { return _data.Data[18]; }
 		}
 
 		/// <summary>
@@ -75,7 +75,7 @@ namespace LxS_Library
 		public ushort Outputs
 		{
 			// Only the low 4 bits carry output states.
-			get { return (ushort)(_data.Data[19] & (ushort)0xF); }
+			get { return (ushort)(_data.Data[19] & 0xF); }
 		}
 
 		/// <summary>
@@ -86,7 +86,7 @@ namespace LxS_Library
 			// Words 20-23, low byte of each.
 			get { ushort[] l_depth = new ushort[4];
 					for (int i = 0; i < 4; i++)
-						l_depth[i] = (ushort)(_data.Data[20 + i] & (ushort)0xFF);
+						l_depth[i] = (ushort)(_data.Data[20 + i] & 0xFF);
 					return l_depth;
 				}
 		}
@@ -97,7 +97,7 @@ namespace LxS_Library
 		public ushort Inputs
 		{
 			// Only the low 3 bits carry input states.
-			get { return (ushort)(_data.Data[24] & (ushort)0x0007); }
+			get { return (ushort)(_data.Data[24] & 0x0007); }
 		}
 
 		private LRS_Adapter() { }

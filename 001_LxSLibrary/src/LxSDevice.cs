@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.ComponentModel;
 using System.Threading;
-using LxS_Library;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 namespace LxS_Library
@@ -1030,8 +1029,8 @@ namespace LxS_Library
         {
             // The encoder value goes out as a high word followed by a low word, each
             // little-endian. For example, 0x12345678 becomes 34 12 78 56.
-            byte[] userData = new byte[4] { (byte)((enc & 0xFF0000) >> 16), (byte)(((enc & 0xFF000000) >> 24) & 0xFF), 
-                (byte)((enc & 0xFF) & 0xFF), (byte)((enc & 0xFF00) >> 8) };
+            byte[] userData = new byte[4] { (byte)((enc & 0xFF0000) >> 16), (byte)((enc & 0xFF000000) >> 24), 
+                (byte)(enc & 0xFF), (byte)((enc & 0xFF00) >> 8) };
 
             executeCommand(LxS_Cmd.SET_ENCODER_VALUE, userData);
         }
@@ -1067,7 +1066,7 @@ namespace LxS_Library
         private bool executeCommand(LxS_Cmd cmd, byte[] userData, ushort allowedNACK_StateBit)
         {
             // With a timeout of 0 the loop waits for the answer without a limit.
-            bool startwork = _timeout == 0 ? true : false;
+            bool startwork = _timeout == 0;
             int remaintime = 0;
             _ack = false;
             _resp = cmd;
@@ -1261,7 +1260,7 @@ namespace LxS_Library
             _scannumber = lxs._scnnum;
             _encoder = lxs._encnum;
             _status = lxs._status;
-            _activation = (lxs._status & 0x100) == 0x100 ? true : false;
+            _activation = (lxs._status & 0x100) == 0x100;
 
             // Error
             if (_mode == LxS_Mode.ERROR)

@@ -95,7 +95,7 @@ namespace LxS_Library
 									// the same family passes. For example, sensorType "LPS"
 									// matches LPS_36_EN, whose enum name starts "LPS". The name
 									// that the writer gives the device, such as "LxS", passes too.
-									String deviceType = ((LxS_Type)Device).ToString().Trim();
+									String deviceType = Device.ToString().Trim();
 									if (sensorType.Substring(0, 3) != deviceType.Substring(0, 3) && sensorType != ConvertDeviceTypeToSensorTypeName(Device))
 										throw (new Exception("Current Device (" + deviceType + ") not support this XML-File (" + sensorType.Trim() + ")"));
 								}
@@ -135,7 +135,6 @@ namespace LxS_Library
 								{
 									param = set.GetParameterByID(id);
 									data = new List<ushort>();
-									type = reader.GetAttribute("datatype");
 								}
 								else
 									param = null;

@@ -285,7 +285,7 @@ namespace LxS_Library
                         }
                         else
                         {
-                            ui32 = (UInt32)(ui32 + d);
+                            ui32 = ui32 + d;
                             tmp = ui32.ToString();
                         }
                         even = !even;
@@ -299,11 +299,11 @@ namespace LxS_Library
                     case LxS_Datatype.SINT32:
                         if (even)
                         {
-                            i32 = (Int32)(d * 0x10000);
+                            i32 = d * 0x10000;
                         }
                         else
                         {
-                            i32 = (Int32)(i32 + d);
+                            i32 = i32 + d;
                             tmp = i32.ToString();
                         }
                         even = !even;

@@ -153,7 +153,6 @@ namespace LxS_Library
                 tmp.Add((byte)(0));
 
                 int i = 0;
-                int j = 0;
                 for (; structure.Length > i && structure[i] != 0; i += 8)
                 {
                     // The indexer throws for an identifier not in the set, so the null check below
@@ -180,9 +179,6 @@ namespace LxS_Library
                     {
                         throw (new Exception("Configuration corrupted"));
                     }
-
-                    // j is summed in step with the constructor but not used for the output.
-                    j = j + structure[i + 2];
                 }
             }
             res = tmp.ToArray();

@@ -63,7 +63,7 @@ namespace LxS_Recorder
 
             lxs.Disconnect();
 
-            ((IDisposable)lxs).Dispose();
+            lxs.Dispose();
 
             Console.WriteLine("5. Write Datas to File: out.csv");
 

@@ -51,7 +51,7 @@ namespace LxS_VBA_Wrapper
                 lxs = new LxS_Device(pc_port);
                 this.lxs.DeviceIP = new IPEndPoint(IPAddress.Parse(lps_ip), lps_port);
                 // Timeout is set before connecting so that it also applies to the connect attempt.
-                this.lxs.TimeOut = (ushort)500;
+                this.lxs.TimeOut = 500;
                 ret = this.lxs.Connect();
 
                 // The handler is attached only after Connect returns, so frames arriving before
@@ -97,7 +97,7 @@ namespace LxS_VBA_Wrapper
             }
             try
             {
-                ((IDisposable)this.lxs).Dispose();
+                this.lxs.Dispose();
             }
             catch { }
             try
