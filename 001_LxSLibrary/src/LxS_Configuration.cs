@@ -79,17 +79,11 @@ namespace LxS_Library
 							case "Root":
 								break;
 							case "Configuration":
-								if (reader.AttributeCount > 0)
-								{
-									string fileType = reader.GetAttribute("type");
-								}
 								break;
 							case "AdditionalInfos":
 								if (reader.AttributeCount > 0)
 								{
-									string lastMod = reader.GetAttribute("lastModification");
 									string sensorType = reader.GetAttribute("sensorType");
-									string swVer = reader.GetAttribute("swVersion");
 
 									// Only the first three letters are compared, so any model of
 									// the same family passes. For example, sensorType "LPS"
